@@ -27,11 +27,12 @@ namespace CustomWidgetUpgrader
                 .AddJsonFile("appsettings.json", optional: true, reloadOnChange: true)
                 .Build();
             // The setting is read from the "AppSettings" section, key "CustomWidgetPath". Because
-            // the JSON file is optional, a missing file or key leaves rootPath null.
+            // the JSON file is optional, a missing file or key leaves rootPath null, and the
+            // folder is then reported as not available.
             string rootPath = configuration.GetSection("AppSettings")["CustomWidgetPath"];
             // A relative CustomWidgetPath is resolved against the current working directory, not
             // the executable's folder.
-            string destinationPath = Path.Combine(Path.GetFullPath(rootPath), DashboardConstants.CustomWidgets);
+            string destinationPath = rootPath == null ? null : Path.Combine(Path.GetFullPath(rootPath), DashboardConstants.CustomWidgets);
             List<string> sourceFileList = new List<string>();
             List<string> configFileList = new List<string>();
             bool custWidgetOk = false;
@@ -53,8 +54,9 @@ namespace CustomWidgetUpgrader
                         string custom = File.ReadAllText(Path.Combine(widgetPath, DashboardConstants.WidgetConfigurationJson));
                         var customWidgetConfig = JsonConvert.DeserializeObject<CustomWidgetConfig>(custom);
                         // srcFile uses "/" as its separator, so it is converted to the platform
-                        // separator before being combined with the widget folder.
-                        string srcPath = customWidgetConfig.srcFile.Replace(@"/", Path.DirectorySeparatorChar.ToString());
+                        // separator before being combined with the widget folder. An empty file or
+                        // a missing srcFile leaves the source missing.
+                        string srcPath = customWidgetConfig?.srcFile?.Replace(@"/", Path.DirectorySeparatorChar.ToString()) ?? "";
                         if (File.Exists(Path.Combine(widgetPath, srcPath)))
                         {
                             string fileContent = File.ReadAllText(Path.Combine(widgetPath, srcPath));
@@ -74,8 +76,8 @@ namespace CustomWidgetUpgrader
                         else
                         {
                             // The widgetName from the configuration is reported here, not the
-                            // folder name. It can be null if the JSON has no widgetName field.
-                            sourceFileList.Add(customWidgetConfig.widgetName);
+                            // folder name. It can be null if the JSON is empty or has no widgetName field.
+                            sourceFileList.Add(customWidgetConfig?.widgetName);
                         }
                     }
                     else

@@ -88,6 +88,18 @@ namespace CustomWidgetUpgrader.Tests
 
             Directory.CreateDirectory(Widgets(root));
             Assert.Equal("Custom widgets are not available", Run(root));
+
+            // Without the settings file there is no CustomWidgetPath.
+            string settings = Path.Combine(AppContext.BaseDirectory, "appsettings.json");
+            File.Move(settings, settings + ".off");
+            try
+            {
+                Assert.Equal("Custom Widget Folder is not available", Run(root));
+            }
+            finally
+            {
+                File.Move(settings + ".off", settings);
+            }
         }
     }
 }
