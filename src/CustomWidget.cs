@@ -91,7 +91,7 @@ namespace CustomWidgetUpgrader
                 }
                 // This branch needs at least one widget that has a configuration file. An empty
                 // widget folder leaves custWidgetOk false and falls through to "not available".
-                if (sourceFileList.Count == 0 & custWidgetOk & configFileList.Count == 0)
+                if (sourceFileList.Count == 0 && custWidgetOk && configFileList.Count == 0)
                     Console.WriteLine("Custom widgets are upgraded successfully");
                 else if (sourceFileList.Count > 0 && configFileList.Count == 0)
                 {
